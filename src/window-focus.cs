@@ -1,7 +1,7 @@
 // Frame-real foco&traer-al-frente, estricto.
 // Busca FRAME-real (no toolwindow, no hijo) por pid (Win32_Process marker) o clase
 // (Chrome_WidgetWin_1/MozillaWindowClass), des-minimiza con ShowWindow
-// si IsIconic; foco por 2 vías: SetForeground directo, si no attach-thinput
+// si IsIconic; foco por 2 vías: SetForeground directo, si no AttachThreadInput
 // +BringWindowToTop+SetForeground con la entrada RESTAURADA al terminar.
 using System;
 using System.Collections.Generic;
